@@ -1,0 +1,9 @@
+namespace MixedGenderCompanions
+{
+    public enum NamingOption
+    {
+        Genderize,
+        AddSuffix,
+        Untouched
+    }
+}
