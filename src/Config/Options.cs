@@ -240,9 +240,7 @@ namespace MixedGenderCompanions.Config
             get => _femaleRatioAsInt > 99;
             set
             {
-                // Compares against the last value set, not the getter, so it can disagree with
-                // what IsSelected reports.
-                if (value == _isSelected)
+                if (value == IsSelected)
                 {
                     return;
                 }
