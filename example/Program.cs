@@ -146,8 +146,9 @@ static class Program
             Console.WriteLine("No screen is open");
             return;
         }
+        var layer = Layer();
         Console.Write($"{ScreenManager.TopScreen.GetType().Name}:");
-        Print(Layer().DataSource, Bindings(Layer()), "  ");
+        Print(layer.DataSource, Bindings(layer), "  ");
     }
 
     /// <summary>Prints the bound values of a view model on one line, then the rows of its lists.</summary>

@@ -209,7 +209,6 @@ namespace MixedGenderCompanions.Config
     class CultureVM : ViewModel
     {
         private int _femaleRatioAsInt;
-        private bool _isSelected;
 
         public string Value { get; set; }
         public string FemaleRatioAsString => FemaleRatio.ToString() + " %";
@@ -245,7 +244,6 @@ namespace MixedGenderCompanions.Config
                     return;
                 }
 
-                _isSelected = value;
                 // Ticking sets 100 percent, unticking sets 0 percent.
                 FemaleRatio = value ? 100 : 0;
             }
