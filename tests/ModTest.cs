@@ -41,12 +41,11 @@ namespace MixedGenderCompanions.Tests
         /// <summary>Calls a member of the submodule as the game does.</summary>
         protected static void Call(Core core, string method) => typeof(MBSubModuleBase).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(core, null);
 
-        protected static MixedGenderCompanionsConfig SaveConfig(Action<MixedGenderCompanionsConfig> change)
+        protected static void SaveConfig(Action<MixedGenderCompanionsConfig> change)
         {
             var config = MixedGenderCompanionsConfig.LoadFromFile();
             change(config);
             config.Save();
-            return config;
         }
 
         protected static CharacterObject Character(string id, bool female, CultureObject culture = null) => new() { StringId = id, Name = id, IsFemale = female, Culture = culture };

@@ -200,9 +200,7 @@ namespace TaleWorlds.Engine.GauntletUI
 {
     public class InputRestrictions
     {
-        public InputUsageMask InputUsageMask { get; private set; } = InputUsageMask.Invalid;
-
-        public void SetInputRestrictions(bool isMouseVisible = true, InputUsageMask mask = InputUsageMask.All) => InputUsageMask = mask;
+        public void SetInputRestrictions(bool isMouseVisible = true, InputUsageMask mask = InputUsageMask.All) { }
     }
 
     public class GauntletLayer
