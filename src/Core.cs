@@ -161,9 +161,12 @@ namespace MixedGenderCompanions
                 // Example: "spc_wanderer_x__mtg_companion" maps back to "spc_wanderer_x".
                 var sub = hero.Template.StringId.Replace(SUFFIX, "");
 
-                // If no object has the stripped id, rightFemale is null and the next line throws;
-                // the exception is logged by OnGameInitializationFinished.
+                // If no object has the stripped id, the hero keeps its template.
                 var rightFemale = g.ObjectManager.GetObject<CharacterObject>(sub);
+                if (rightFemale == null)
+                {
+                    continue;
+                }
 
                 Logger.Log($"Reverted {hero.Name} from template {hero.Template.StringId} to {rightFemale.StringId}");
 

@@ -120,6 +120,24 @@ namespace MixedGenderCompanions.Tests
         }
 
         [Fact]
+        public void AnMGTHeroWhoseTemplateIsGoneKeepsItAndTheRestOfTheStartRuns()
+        {
+            SaveConfig(c => c.FemaleRatio = 1);
+            var female = Character("f", true);
+            var male = Character("m", false);
+            var gone = new Hero(Character("gone__mtg_companion", true));
+            var mtg = new Hero(Character("f__mtg_companion", true));
+            StartCampaign(NewGame(female, male, gone, mtg));
+            var town = new UrbanCharactersCampaignBehavior(new[] { female, male });
+
+            town.CreateCompanion(male);
+
+            Assert.Equal("gone__mtg_companion", gone.Template.StringId);
+            Assert.Same(female, mtg.Template);
+            Assert.True(town.Companions[0].IsFemale);
+        }
+
+        [Fact]
         public void AGameWithNoCampaignIsSkipped()
         {
             new Core().OnGameInitializationFinished(NewGame());
