@@ -26,7 +26,7 @@ namespace MixedGenderCompanions
             {
                 // FileNotFoundException for .XmlSerializers assemblies is expected during
                 // XmlSerializer probing and would only flood the log.
-                if (args.Exception is System.IO.FileNotFoundException fnf && fnf.FileName.Contains(".XmlSerializers"))
+                if (args.Exception is System.IO.FileNotFoundException fnf && fnf.FileName?.Contains(".XmlSerializers") == true)
                     return;
 
                 Logger.LogError(args.Exception);
