@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace MixedGenderCompanions
 {
-    internal static class EnumerableForEachExtenion
+    internal static class EnumerableForEachExtension
     {
         /// <summary>
         /// Lets ForEach run on any IEnumerable, such as the lazy ToLines result, not only on
