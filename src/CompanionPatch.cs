@@ -39,11 +39,11 @@ namespace MixedGenderCompanions
 
         private static void CreateCompanion(UrbanCharactersCampaignBehavior __instance, ref CharacterObject companionTemplate)
         {
-            var _companions = __instance.GetFieldValue<UrbanCharactersCampaignBehavior, System.Collections.Generic.List<Hero>>("_companions");
+            var companions = __instance.GetFieldValue<UrbanCharactersCampaignBehavior, System.Collections.Generic.List<Hero>>("_companions");
             
             // With no companions yet the current ratio counts as 0, so the first companion is
             // female whenever the wanted ratio is above 0.
-            float currentRatio = _companions.Count == 0 ? 0 : (float)_companions.Count(c => c.IsFemale) / (float)_companions.Count;
+            float currentRatio = companions.Count == 0 ? 0 : (float)companions.Count(c => c.IsFemale) / companions.Count;
 
             // Only the global FemaleRatio is read here; per-culture ratios are not consulted by
             // this patch.
@@ -64,11 +64,11 @@ namespace MixedGenderCompanions
             }
 
             // There is a difference between wanted gender and this newly made companion gender.
-            var _companionTemplates = __instance.GetFieldValue<UrbanCharactersCampaignBehavior, System.Collections.Generic.List<CharacterObject>>("_companionTemplates");
+            var companionTemplates = __instance.GetFieldValue<UrbanCharactersCampaignBehavior, System.Collections.Generic.List<CharacterObject>>("_companionTemplates");
 
             // Prefers templates of the wanted gender whose hero is not already a companion, so a
             // swap does not duplicate someone in play.
-            var sameGenderNotInPlayButAvailable = _companionTemplates.Where(t => t.IsFemale == makeFemaleNext && !_companions.Contains(t.HeroObject));
+            var sameGenderNotInPlayButAvailable = companionTemplates.Where(t => t.IsFemale == makeFemaleNext && !companions.Contains(t.HeroObject));
 
             // IsEmpty re-runs the deferred query, and so does GetRandomElement later; the
             // companion lists are not changed between these calls.
@@ -77,7 +77,7 @@ namespace MixedGenderCompanions
                 Logger.LogWarning("No new companion templates can be spawned, spawning for existing ones");
                 // Falls back to any template of the wanted gender, even if its hero is already
                 // among the companions.
-                sameGenderNotInPlayButAvailable = _companionTemplates.Where(t => t.IsFemale == makeFemaleNext);
+                sameGenderNotInPlayButAvailable = companionTemplates.Where(t => t.IsFemale == makeFemaleNext);
             }
 
             // Reached only when no template of the wanted gender exists; the original template is
