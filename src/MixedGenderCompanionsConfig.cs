@@ -84,7 +84,7 @@ namespace MixedGenderCompanions
         }
 
         /// <summary>
-        /// Goes fron non-culture-aware config to culture-aware config
+        /// Goes from non-culture-aware config to culture-aware config
         /// </summary>
         public void Upgrade()
         {
@@ -151,16 +151,16 @@ namespace MixedGenderCompanions
     [System.Serializable]
     public class CultureSettings : List<CultureSetting>
     {
-        public CultureSetting AddOrUpdate(string c, double r)
+        public CultureSetting AddOrUpdate(string culture, double ratio)
         {
-            var setting = Find(cs => cs.Culture == c);
+            var setting = Find(cs => cs.Culture == culture);
             if (setting == null)
             {
-                setting = new CultureSetting { Culture = c };
+                setting = new CultureSetting { Culture = culture };
                 Add(setting);
             }
             // The ratio is overwritten even when the culture already exists, so later calls win.
-            setting.Ratio = r;
+            setting.Ratio = ratio;
 
             return setting;
         }
