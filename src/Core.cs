@@ -22,7 +22,7 @@ namespace MixedGenderCompanions
 
             // This handler sees every thrown exception, including ones that are caught later, so
             // it logs more than real failures.
-            AppDomain.CurrentDomain.FirstChanceException += (object e, System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs args) =>
+            AppDomain.CurrentDomain.FirstChanceException += (object sender, System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs args) =>
             {
                 // FileNotFoundException for .XmlSerializers assemblies is expected during
                 // XmlSerializer probing and would only flood the log.
